@@ -1,0 +1,61 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using US.Todo.ViewModels;
+
+namespace US.Todo.Views
+{
+  public partial class SelectStateWindow : Window
+  {
+    private const int TOTAL_PADDING = 4;
+    private const int ITEM_HEIGHT = 28;
+    private double posX;
+    private double posY;
+
+    public TaskViewModel VM { get; set; }
+    public int StateId { get; set; }
+
+    public SelectStateWindow(TaskViewModel vm)
+    {
+      VM = vm;
+      StateId = vm.StateId;
+      DataContext = this;
+      InitializeComponent();
+      Height = TOTAL_PADDING + (vm.States.Length * ITEM_HEIGHT);
+    }
+
+    private void ListBox_MouseUp(object sender, MouseButtonEventArgs e)
+    {
+      _Close(true);
+    }
+
+    private void Window_Activated(object sender, EventArgs e)
+    {
+      Mouse.Capture(this, CaptureMode.SubTree);
+    }
+
+    private void Window_Deactivated(object sender, EventArgs e)
+    {
+      _Close(false);
+    }
+
+    private void Window_MouseDown(object sender, MouseButtonEventArgs e)
+    {
+      if (posX < 0 || posX > Width || posY < 0 || posY > Height)
+        _Close(false);
+    }
+
+    private void Window_MouseMove(object sender, MouseEventArgs e)
+    {
+      Point pos = e.GetPosition(this);
+      posX = pos.X;
+      posY = pos.Y;
+    }
+
+    private void _Close(bool result)
+    {
+      if (!DialogResult.HasValue)
+        DialogResult = result;
+    }
+  }
+}

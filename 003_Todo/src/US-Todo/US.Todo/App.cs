@@ -1,0 +1,14 @@
+using System.Windows;
+
+using US.OpenServer.Windows.Shared;
+
+namespace US.Todo
+{
+	public partial class App : System.Windows.Application
+	{
+		private void Application_Startup( object sender, StartupEventArgs e )
+		{
+			USPath.Initialize();
+		}
+	}
+}
