@@ -1,6 +1,5 @@
 using System.Windows;
 
-using US.OpenServer.Windows.Shared;
 
 namespace US.Todo
 {

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Collections.Generic;
 
-using US.OpenServer.Windows.Shared;
 
 namespace US.Todo
 {

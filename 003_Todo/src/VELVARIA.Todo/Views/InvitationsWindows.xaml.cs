@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using VELVARIA.Todo.Controller;
-using VELVARIA.Todo.ViewModels;
+using US.Todo.ViewModels;
 
-namespace VELVARIA.Todo.Views
+namespace US.Todo.Views
 {
     /// <summary>
     /// Interaction logic for InvitationsWindow.xaml

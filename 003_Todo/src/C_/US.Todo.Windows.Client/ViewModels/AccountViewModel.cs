@@ -6,8 +6,6 @@ using System.Windows.Media.Imaging;
 using US.OpenServer;
 using System.Drawing;
 using US.Todo.Views;
-using US.Todo.Identicons;
-using US.Todo.Server;
 
 namespace US.Todo.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using US.Todo.Server;
 
 namespace US.Todo.ViewModels
 {

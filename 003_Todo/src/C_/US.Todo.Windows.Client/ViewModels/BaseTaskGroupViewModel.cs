@@ -1,7 +1,7 @@
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Media.Imaging;
-using US.Todo.Server;
 
 namespace US.Todo.ViewModels
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using US.OpenServer;
-using US.Todo.Server;
 using US.Todo.Views;
 
 namespace US.Todo.ViewModels

@@ -3,7 +3,6 @@ using System;
 
 
 using System.Windows.Media.Imaging;
-using US.Todo.Shared;
 
 namespace US.Todo.ViewModels
 {

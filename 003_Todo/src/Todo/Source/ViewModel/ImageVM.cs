@@ -1,4 +1,3 @@
-using US.Todo.Shared;
 
 namespace US.Todo.ViewModels
 {

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using US.Todo.Shared;
 
 namespace US.Todo.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
-using US.OpenServer.Client.Protocols.DatabaseAuth;
-using US.Todo.Shared;
+using US.OpenServer.Protocols.DatabaseAuth;
 
 namespace US.Todo.ViewModels
 {

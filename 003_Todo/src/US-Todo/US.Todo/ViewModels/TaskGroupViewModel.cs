@@ -1,4 +1,3 @@
-using US.OpenServer.Windows.Shared;
 
 namespace US.Todo.ViewModels
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using US.OpenServer.Windows.Shared;
 using US.OpenServer.Protocols.DatabaseAuth;
 using US.Todo.Controls;
 
@@ -40,13 +39,14 @@ namespace US.Todo.Views
 
 		private void Login( object sender, RoutedEventArgs e )
 		{
-			string userName = vm.UserName.Trim();
+			string userName = null;
 			try
 			{
 				txtUserName.GetBindingExpression( TextBox.TextProperty ).UpdateSource();
 				txtPassword.GetBindingExpression( PasswordBoxAssistant.BoundPassword ).UpdateSource();
 
 				if( Validation.GetHasError( txtUserName ) || Validation.GetHasError( txtPassword ) ) return;
+				userName = vm.UserName.Trim();
 
 				string password = vm.Password;
 				vm.Password = null;

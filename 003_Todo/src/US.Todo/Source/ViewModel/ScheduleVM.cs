@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using US.Todo.Shared;
-using UCommon = US.Todo.Shared;
 
 namespace US.Todo.ViewModels
 {
@@ -69,7 +67,7 @@ namespace US.Todo.ViewModels
 				switch (columnName)
 				{
 					case "Date":
-						if (Schedule.Type == UCommon.ScheduleTypes.Specific || Schedule.Type == UCommon.ScheduleTypes.Annually)
+						if (Schedule.Type == US.Todo.ScheduleTypes.Once || Schedule.Type == US.Todo.ScheduleTypes.Yearly)
 						{
 							if (!Schedule.Date.HasValue)
 								return "Please select a date.";
@@ -77,17 +75,17 @@ namespace US.Todo.ViewModels
 						break;
 
 					case "Day":
-						if (Schedule.Type == UCommon.ScheduleTypes.Monthly && Schedule.Day == 0)
+						if (Schedule.Type == US.Todo.ScheduleTypes.Monthly && Schedule.Day == 0)
 							return "Please select a day.";
 						break;
 
 					case "Day2":
-                        if (Schedule.Type == UCommon.ScheduleTypes.Monthly && Schedule.Day2 > 0 && Schedule.Day >= Schedule.Day2)
+                        if (Schedule.Type == US.Todo.ScheduleTypes.Monthly && Schedule.Day2 > 0 && Schedule.Day >= Schedule.Day2)
                             return "The second day of the month must be greater than the first day of the month.";
 						break;
 
 					case "EndDate":
-						if (Schedule.Type != UCommon.ScheduleTypes.Specific && Schedule.StartDate != null)
+						if (Schedule.Type != US.Todo.ScheduleTypes.Once && Schedule.StartDate != null)
 						{
 							if (Schedule.EndDate != null && Schedule.StartDate >= Schedule.EndDate)
 								return "The end date must be greater than the start date.";

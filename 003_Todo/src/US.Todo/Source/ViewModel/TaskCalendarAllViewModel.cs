@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
-using US.OpenServer.Client.Protocols.DatabaseAuth;
-using US.Todo.Shared;
+using US.OpenServer.Protocols.DatabaseAuth;
 
 namespace US.Todo.ViewModels
 {
@@ -40,7 +39,7 @@ namespace US.Todo.ViewModels
 			var today = DateTime.Now;
 			task.GroupName = TaskGroup.Name;
 			task.Schedule = new Schedule();
-			task.Schedule.Type = ScheduleTypes.Specific;
+			task.Schedule.Type = ScheduleTypes.Once;
 			task.Schedule.Date = new DateTime(today.Year, today.Month, today.Day);
 
 			Tasks.Add(new TaskViewModel(calendarViewModel, task, null));

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
-using US.OpenServer.Client.Protocols.DatabaseAuth;
-using US.Todo.Shared;
+using US.OpenServer.Protocols.DatabaseAuth;
 
 namespace US.Todo.ViewModels
 {
@@ -53,7 +52,7 @@ namespace US.Todo.ViewModels
 			var task = new Task(Controller.AccountViewModel.Account.Id, TaskGroup.Id, 0, GetNextSortOrder());
 			task.GroupName = TaskGroup.Name;
 			task.Schedule = new Schedule();
-			task.Schedule.Type = ScheduleTypes.Specific;
+			task.Schedule.Type = ScheduleTypes.Once;
 			task.Schedule.Date = new DateTime(Date.Year, Date.Month, Date.Day);
 
 			Tasks.Add(new TaskViewModel(calendarViewModel, task, null));

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
-using US.OpenServer.Client.Protocols.DatabaseAuth;
-using US.Todo.Shared;
+using US.OpenServer.Protocols.DatabaseAuth;
 
 namespace US.Todo.ViewModels
 {

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
-using US.OpenServer.Client.Protocols.DatabaseAuth;
-using US.Todo.Shared;
+using US.OpenServer.Protocols.DatabaseAuth;
 
 namespace US.Todo.ViewModels
 {
 	public class TaskCalendarViewModel : BaseTaskGroupViewModel
 	{
-		public TaskCalendarViewModel(MyController controller, Shared.TaskGroup taskGroup)
+		public TaskCalendarViewModel(MyController controller, TaskGroup taskGroup)
 			: base(controller, taskGroup)
 		{
 
@@ -52,7 +51,7 @@ namespace US.Todo.ViewModels
 
 		public BaseTaskCollectionViewModel SelectedPageViewModel { get; set; }
 
-		public override bool Contains(Shared.Task task)
+		public override bool Contains(Task task)
 		{
 			foreach (var vm in this.PageViewModels)
 			{
@@ -75,13 +74,13 @@ namespace US.Todo.ViewModels
 			return TaskGroup.Name;
 		}
 
-		public void Update(Shared.Task task)
+		public void Update(Task task)
 		{
 			this.Remove(task);
 			this.Insert(task);
 		}
 
-		private void Insert(Shared.Task task)
+		private void Insert(Task task)
 		{
 			if (task.Schedule != null && task.Schedule.Type != ScheduleTypes.None)
 			{
@@ -152,7 +151,7 @@ namespace US.Todo.ViewModels
 			}
 		}
 
-		private void Remove(Shared.Task task)
+		private void Remove(Task task)
 		{
 			foreach (var plvm in this.PageViewModels)
 			{

@@ -3,10 +3,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VELVARIA.Todo.Controller;
-using VELVARIA.Todo.ViewModels;
+using US.Todo.ViewModels;
 
-namespace VELVARIA.Todo.Views
+namespace US.Todo.Views
 {
     public partial class AssignToWindow : Window
     {
@@ -73,17 +72,17 @@ namespace System.Windows
 {
     public static class MessageBoxExtensions
     {
-        public static MessageBoxResult AskQuestion(string question)
+        public static MessageBoxResult AskQuestion(this string question)
         {
             return MessageBox.Show(Application.Current.MainWindow, question, "Todo", MessageBoxButton.YesNoCancel);
         }
 
-        public static MessageBoxResult Show(Exception ex)
+        public static MessageBoxResult Show(this Exception ex)
         {
             return MessageBox.Show(Application.Current.MainWindow, ex.Message, "Todo");
         }
 
-        public static MessageBoxResult Show(string message)
+        public static MessageBoxResult Show(this string message)
         {
             return MessageBox.Show(Application.Current.MainWindow, message, "Todo");
         }

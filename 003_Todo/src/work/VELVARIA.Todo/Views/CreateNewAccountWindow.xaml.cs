@@ -4,11 +4,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using VELVARIA.Todo.Controller;
-using VELVARIA.Todo.Controls.ProgressDialogEx;
-using VELVARIA.Todo.ViewModels;
+using US.Todo.Controls.ProgressDialogEx;
+using US.Todo.ViewModels;
 
-namespace VELVARIA.Todo.Views
+namespace US.Todo.Views
 {
     public partial class CreateNewAccountWindow : Window
     {
@@ -77,8 +76,8 @@ namespace VELVARIA.Todo.Views
             try
             {
                 txtUserName.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-                txtPassword.GetBindingExpression(VELVARIA.Todo.Controls.PasswordBoxAssistant.BoundPassword).UpdateSource();
-                txtPasswordConfirm.GetBindingExpression(VELVARIA.Todo.Controls.PasswordBoxAssistant.BoundPassword).UpdateSource();
+                txtPassword.GetBindingExpression(US.Todo.Controls.PasswordBoxAssistant.BoundPassword).UpdateSource();
+                txtPasswordConfirm.GetBindingExpression(US.Todo.Controls.PasswordBoxAssistant.BoundPassword).UpdateSource();
                 txtEmail.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 
                 if (Validation.GetHasError(txtUserName) ||
@@ -95,17 +94,17 @@ namespace VELVARIA.Todo.Views
                 var tmpVM = new AccountViewModel(VM);
 
                 Exception exception = null;
-                VELVARIA.Todo.Controls.ProgressDialogEx.ProgressDialog.Execute(this, "Creating...", () =>
+                US.Todo.Controls.ProgressDialogEx.ProgressDialog.Execute(this, "Creating...", () =>
                 {
                     try
                     {
                         controller.AddAccount(tmpVM);
-                        VELVARIA.Todo.Controls.ProgressDialogEx.ProgressDialog.Current.Report("Account created");
+                        US.Todo.Controls.ProgressDialogEx.ProgressDialog.Current.Report("Account created");
                         Thread.Sleep(1000);
                     }
                     catch (Exception ex)
                     {
-                        VELVARIA.Todo.Controls.ProgressDialogEx.ProgressDialog.Current.Report(ex.Message);
+                        US.Todo.Controls.ProgressDialogEx.ProgressDialog.Current.Report(ex.Message);
                         exception = ex;
                         Thread.Sleep(2000);
                     }

@@ -1,4 +1,4 @@
-namespace VELVARIA.Todo.Views
+namespace US.Todo.Views
 {
     /// <summary>
     /// Interaction logic for DownloadLatestVersionWindow.xaml

@@ -2,10 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using VELVARIA.Todo.Controller;
-using VELVARIA.Todo.ViewModels;
+using US.Todo.ViewModels;
 
-namespace VELVARIA.Todo.Views
+namespace US.Todo.Views
 {
     /// <summary>
     /// Interaction logic for InviteWindow.xaml

@@ -1,9 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using VELVARIA.Todo.ViewModels;
+using US.Todo.ViewModels;
 
-namespace VELVARIA.Todo.Views
+namespace US.Todo.Views
 {
     /// <summary>
     /// Interaction logic for SchedulePropertiesWindow.xaml

@@ -1142,7 +1142,7 @@ namespace US.Todo
                 return rts;
             }
 
-            return new ReaccuringTaskState(0, task.Id, task.AssignedId, TaskStates.ASSIGNED, startDate);
+            return new ReaccuringTaskState(0, task.Id, task.AssignedId, US.Todo.TaskStates.Assigned, startDate);
         }
 
         public ObservableCollection<TaskViewModel> GetTasks(DateTime startDate, DateTime endDate)
@@ -1177,7 +1177,7 @@ namespace US.Todo
 
                         if (addNew)
                         {
-                            tvms.Add(new TaskViewModel(vm, task, new ReaccuringTaskState(0, task.Id, task.AssignedId, TaskStates.ASSIGNED, startDate)));
+                            tvms.Add(new TaskViewModel(vm, task, new ReaccuringTaskState(0, task.Id, task.AssignedId, US.Todo.TaskStates.Assigned, startDate)));
                         }
                     }
                 }
@@ -1204,7 +1204,7 @@ namespace US.Todo
                     if (!wasTask.IsComplete && task.IsComplete)
                     {
                         AccountViewModel avm = GetAccountViewModel(wasTask.AssignedId);
-                        PlaySound(avm.Account, SoundTypes.OnCheckTaskOff);
+                        PlaySound(avm.Account, SoundTypes.ItemComplete);
                     }
                 }
                 else

@@ -4,10 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using VELVARIA.Todo.Views;
-using VELVARIA.Todo.ViewModels;
+using US.Todo.Views;
+using US.Todo.ViewModels;
 
-namespace VELVARIA.Todo
+namespace US.Todo
 {
     public partial class MainWindow : WindowBase, System.Windows.Interop.IWin32Window
     {
