@@ -76,7 +76,8 @@ namespace US.Todo
             ListViewModels = new ObservableCollection<BaseTaskGroupViewModel>();
 
             ServerConfiguration serverConfiguration = new ServerConfiguration();
-            serverConfiguration.Host = "app-server.example";
+            serverConfiguration.Host = ConfigurationManager.AppSettings["Host"];
+            serverConfiguration.Port = Int32.Parse(ConfigurationManager.AppSettings["Port"]);
 
             Dictionary<ushort, US.OpenServer.Protocols.ProtocolConfiguration> protocolConfigurations = new Dictionary<ushort, OpenServer.Protocols.ProtocolConfiguration>();
             protocolConfigurations.Add(3, new US.OpenServer.Protocols.ProtocolConfiguration(3, typeof(US.OpenServer.Protocols.DatabaseAuth.DatabaseAuthProtocolClient)));
@@ -217,6 +218,7 @@ namespace US.Todo
 
                 try
                 {
+                    signalClose = false;
                     this.userName = userName;
                     this.password = password;
 
@@ -549,6 +551,22 @@ namespace US.Todo
                 lock (client)
                 {
                     roap.InvokeMethod(accountManager, "SendVerificationEmail", new Object[] { userName });
+                }
+            }
+            finally
+            {
+                client.Close();
+            }
+        }
+
+        public void SendLoginInfo(string userName)
+        {
+            OpenAccountManager();
+            try
+            {
+                lock (client)
+                {
+                    roap.InvokeMethod(accountManager, "SendLoginInfo", new Object[] { userName });
                 }
             }
             finally
