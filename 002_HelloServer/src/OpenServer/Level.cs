@@ -1,0 +1,11 @@
+namespace US.OpenServer
+{
+    public enum Level
+    {
+        Trace,
+        Debug,
+        Info,
+        Warning,
+        Error
+    }
+}
