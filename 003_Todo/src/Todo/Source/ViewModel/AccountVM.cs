@@ -36,6 +36,7 @@ namespace US.Todo.ViewModels
 		public async void LoadImage()
 		{
 			this.ImageSource = await Controller.GetAccountImage(message.FromAccountId, message.FromImageFileName);
+			OnPropertyChanged("ImageSource");
 		}
 
 		public void Delete()

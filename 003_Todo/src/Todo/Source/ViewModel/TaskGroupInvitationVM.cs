@@ -17,6 +17,7 @@ namespace US.Todo.ViewModels
 		public async void LoadImage()
 		{
 			this.ImageSource = await Controller.GetAccountImage(Invitation.InvitorId, Invitation.InvitorImageFileName);
+			OnPropertyChanged("ImageSource");
 
 		}
 	}
