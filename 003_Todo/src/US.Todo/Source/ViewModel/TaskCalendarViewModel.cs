@@ -220,7 +220,11 @@ namespace US.Todo.ViewModels
 				date = date.AddDays(7);
 
 				PageViewModels.RemoveAt(0);
-				PageViewModels.Insert(6, new TaskCalendarPageViewModel(this, date));
+				var page = new TaskCalendarPageViewModel(this, date);
+				foreach (var vm in Controller.GetTasks(date, date.AddDays(1)))
+					page.Tasks.Add(vm);
+				page.Initialize();
+				PageViewModels.Insert(6, page);
 			}
 		}
 	}
