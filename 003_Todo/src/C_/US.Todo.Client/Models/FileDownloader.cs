@@ -19,7 +19,7 @@ namespace US.Todo
     public class FileDownloader : INotifyPropertyChanged
     {
         #region Private Constants
-        private const string WEB_DIRECTORY  = "http://www.updates.example/downloads/";
+        private static readonly string WEB_DIRECTORY = System.Configuration.ConfigurationManager.AppSettings["UpdateUrl"];
         private const string VERSION_FILE   = "Versions.xml";
         private const string KEY            = "todo";
         private const string NUMBER_VALUE   = "number";
@@ -169,6 +169,11 @@ namespace US.Todo
         public void Download()
         {
             new Thread(DownloadThread).Start();
+        }
+
+        public void Cancel()
+        {
+            this.cancel = true;
         }
 
         private void DownloadThread()

@@ -69,6 +69,7 @@ namespace US.Todo.Views
 				}, Controls.ProgressDialogEx.ProgressDialogSettings.WithSubLabel );
 
 				password = null;
+				if( exception is DatabaseAuthProtocolException ) throw exception;
 
 				if( exception == null )
 				{
@@ -103,6 +104,20 @@ namespace US.Todo.Views
 
 		private void SendLoginInfo( object sender, RoutedEventArgs e )
 		{
+			try
+			{
+				txtUserName.GetBindingExpression( TextBox.TextProperty ).UpdateSource();
+				if( Validation.GetHasError( txtUserName ) ) throw new Exception( "Enter your user name." );
+
+				Cursor = Cursors.Wait;
+				controller.SendLoginInfo( vm.UserName.Trim() );
+				String.Format( "Your login information has been sent to the email address of '{0}'.", vm.UserName.Trim() ).Show();
+			}
+			catch( Exception ex )
+			{
+				ex.Show();
+			}
+			Cursor = Cursors.Arrow;
 		}
 
 		private void CreateNewAccount( object sender, RoutedEventArgs e )

@@ -16,6 +16,7 @@ namespace US.Todo.Views
 
         private void btnCancel_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            fileDownloader.Cancel();
             DialogResult = false;
         }
 
