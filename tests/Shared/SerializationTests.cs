@@ -46,6 +46,15 @@ namespace Todo.Tests.Shared
             Assert.Throws<ArgumentOutOfRangeException>(() => new FileContents().SerializeIn(new BinaryReader(ms)));
         }
 
+        [Fact]
+        public void NullStringAndBytesTravelAsEmpty()
+        {
+            var copy = new FileContents();
+            copy.SerializeIn(new BinaryReader(new MemoryStream(Bytes(new FileContents()))));
+            Assert.Equal("", copy.FileName);
+            Assert.Empty(copy.Bytes);
+        }
+
         static byte[] Bytes(ISerializable value)
         {
             var ms = new MemoryStream();
