@@ -209,7 +209,10 @@ namespace US.Todo.ViewModels
       }
 
       if (task.IsNew)
+      {
         Task.CopyFrom(Controller.Set(task, Date));
+        Controller.AddToSchema(Task);
+      }
       else
         Controller.SetAsync(task, Date);
       IsSaved = true;

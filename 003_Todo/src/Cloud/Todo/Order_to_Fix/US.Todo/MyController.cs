@@ -339,6 +339,7 @@ namespace US.Todo
                 schema.Clear();
                 midnightTaskThread = null;
             }
+            SwitchUsers();
         }
 
         public void client_OnConnectionLost(object sender, Exception ex)
@@ -924,7 +925,7 @@ namespace US.Todo
                 IEnumerable<Task> tasks = schema.Tasks.Values.Where(i => i.GroupId == groupId);
                 foreach (Task task in tasks.ToArray())
                 {
-                    OnTaskDeleted(task.Id);
+                    OnTaskDeletedEvent(groupId, task.Id);
                 }
 
                 if (schema.Members.ContainsKey(groupId))
@@ -968,7 +969,9 @@ namespace US.Todo
 
                 if (!AccountViewModels.ContainsKey(member.Id))
                 {
-                    AccountViewModels.Add(account.Id, new AccountViewModel(this, account));
+                    AccountViewModel avm = new AccountViewModel(this, account);
+                    avm.LoadImage();
+                    AccountViewModels.Add(account.Id, avm);
                 }
 
                 BaseTaskGroupViewModel vm = GetBaseTaskGroupViewModel(taskGroupId);
@@ -1111,6 +1114,14 @@ namespace US.Todo
             return (Task)roap.InvokeMethod(todo, "SetTask", new Object[] { this, task, date.Value });
         }
 
+        public void AddToSchema(Task task)
+        {
+            if (!schema.Tasks.ContainsKey(task.Id))
+            {
+                schema.Tasks.Add(task.Id, task);
+            }
+        }
+
         public void SetAsync(Task task, DateTime? date = null)
         {
             if (!date.HasValue || !date.HasValue)
@@ -1243,7 +1254,7 @@ namespace US.Todo
                     }
                 }
 
-                AddTask(task);
+                AddTask(schema.Tasks[task.Id]);
             }
             catch (Exception ex)
             {
