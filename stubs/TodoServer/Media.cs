@@ -26,6 +26,7 @@ namespace US.Todo.TodoServer
                 }
             }
             byte[] color = { (byte)random.Next(30, 200), (byte)random.Next(30, 200), (byte)random.Next(30, 200) };
+            byte[] background = { 240, 240, 240 };
 
             MemoryStream pixels = new MemoryStream();
             using (ZLibStream zlib = new ZLibStream(pixels, CompressionLevel.Optimal, true))
@@ -37,7 +38,7 @@ namespace US.Todo.TodoServer
                     {
                         int cx = x / CELL - 1, cy = y / CELL - 1;
                         bool fill = cx >= 0 && cx < 5 && cy >= 0 && cy < 5 && on[cx, cy];
-                        zlib.Write(fill ? color : new byte[] { 240, 240, 240 });
+                        zlib.Write(fill ? color : background);
                     }
                 }
             }

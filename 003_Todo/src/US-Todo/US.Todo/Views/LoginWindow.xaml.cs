@@ -109,9 +109,10 @@ namespace US.Todo.Views
 				txtUserName.GetBindingExpression( TextBox.TextProperty ).UpdateSource();
 				if( Validation.GetHasError( txtUserName ) ) throw new Exception( "Enter your user name." );
 
+				string userName = vm.UserName.Trim();
 				Cursor = Cursors.Wait;
-				controller.SendLoginInfo( vm.UserName.Trim() );
-				String.Format( "Your login information has been sent to the email address of '{0}'.", vm.UserName.Trim() ).Show();
+				controller.SendLoginInfo( userName );
+				String.Format( "Your login information has been sent to the email address of '{0}'.", userName ).Show();
 			}
 			catch( Exception ex )
 			{
