@@ -56,7 +56,8 @@ namespace US.Todo.Controls
                 {
                     listView.PreviewMouseLeftButtonDown -= listView_PreviewMouseLeftButtonDown;
                     listView.PreviewMouseMove -= listView_PreviewMouseMove;
-                    listView.Drop -= listView_Drop;
+                    listView.PreviewDragOver -= listView_PreviewDragOver;
+                    listView.PreviewDrop -= listView_Drop;
                 }
 
                 listView = value;
@@ -67,7 +68,8 @@ namespace US.Todo.Controls
                     listView.AllowDrop = true;
                     listView.PreviewMouseLeftButtonDown += listView_PreviewMouseLeftButtonDown;
                     listView.PreviewMouseMove += listView_PreviewMouseMove;
-                    listView.Drop += listView_Drop;
+                    listView.PreviewDragOver += listView_PreviewDragOver;
+                    listView.PreviewDrop += listView_Drop;
                 }
             }
         }
@@ -81,7 +83,7 @@ namespace US.Todo.Controls
         private void listView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             dragItem = ItemAt(e.OriginalSource);
-            if (dragItem is ICanDrag item && !item.CanDrag)
+            if (!CanDrag(dragItem))
             {
                 dragItem = null;
             }
@@ -107,6 +109,21 @@ namespace US.Todo.Controls
             DragDrop.DoDragDrop(listView, new DataObject(typeof(T), item), DragDropEffects.Move);
         }
 
+        // Tunnelling, so that a row's TextBox, which takes only text, does not refuse the item.
+        private void listView_PreviewDragOver(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(typeof(T)))
+            {
+                e.Effects = DragDropEffects.Move;
+                e.Handled = true;
+            }
+        }
+
+        private static bool CanDrag(T item)
+        {
+            return !(item is ICanDrag canDrag) || canDrag.CanDrag;
+        }
+
         private void listView_Drop(object sender, DragEventArgs e)
         {
             ObservableCollection<T> itemsSource = listView.ItemsSource as ObservableCollection<T>;
@@ -116,10 +133,15 @@ namespace US.Todo.Controls
                 return;
             }
 
-            // Below the last item: to the end.
+            // On or below rows that cannot be dragged: after the last row that can.
             T target = ItemAt(e.OriginalSource);
             int oldIndex = itemsSource.IndexOf(data);
-            int newIndex = target == null ? itemsSource.Count - (oldIndex < 0 ? 0 : 1) : itemsSource.IndexOf(target);
+            int last = itemsSource.Count - 1;
+            while (last >= 0 && !CanDrag(itemsSource[last]))
+            {
+                last--;
+            }
+            int newIndex = target == null || !CanDrag(target) ? last + (oldIndex < 0 ? 1 : 0) : itemsSource.IndexOf(target);
             if (oldIndex == newIndex)
             {
                 return;

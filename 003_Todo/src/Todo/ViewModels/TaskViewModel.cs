@@ -155,6 +155,7 @@ namespace US.Todo.ViewModels
       set
       {
         rts = value;
+        Date = value?.Date;
         OnPropertyChanged("State");
         OnPropertyChanged("StateId");
         OnPropertyChanged("IsComplete");
