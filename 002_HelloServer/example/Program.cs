@@ -5,6 +5,12 @@ using US.OpenServer.Configuration;
 using US.OpenServer.Protocols;
 using US.OpenServer.Protocols.Hello;
 
+if (args.Length == 0)
+{
+    Console.WriteLine("Usage: dotnet run --project 002_HelloServer/example -- <name>");
+    return;
+}
+
 Server server = new Server(new ServerConfiguration { Port = 0 }, new Dictionary<ushort, ProtocolConfiguration>
 {
     { HelloProtocol.PROTOCOL_IDENTIFIER, new ProtocolConfiguration(HelloProtocol.PROTOCOL_IDENTIFIER, typeof(HelloProtocolServer)) }

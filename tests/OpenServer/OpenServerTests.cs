@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
 using US.OpenServer;
 using US.OpenServer.Configuration;
@@ -126,6 +127,15 @@ namespace Todo.Tests.OpenServer
         }
 
         [Fact]
+        public void DatabaseAuthRefusalAfterSuccessIsNotAuthenticated()
+        {
+            DatabaseAuthProtocolClient auth = ConnectDatabaseAuth(new TestProvider());
+            Assert.True(auth.Authenticate("ann", "secret"));
+            Assert.False(auth.Authenticate("ann", "wrong"));
+            Assert.Null(auth.UserName);
+        }
+
+        [Fact]
         public void DatabaseAuthThrowsForUnverifiedEmail()
         {
             DatabaseAuthProtocolClient auth = ConnectDatabaseAuth(new TestProvider());
@@ -139,6 +149,19 @@ namespace Todo.Tests.OpenServer
             DatabaseAuthProtocolClient auth = ConnectDatabaseAuth(null);
             Assert.False(auth.Authenticate("ann", "secret"));
             Assert.Equal(DatabaseAuthProtocolCommands.FailBadDatabaseProvider, auth.LastCommandResult);
+        }
+
+        [Fact]
+        public void OversizedPacketLengthClosesTheConnection()
+        {
+            ConnectHello();
+            using (TcpClient raw = new TcpClient("127.0.0.1", server.Port))
+            {
+                NetworkStream stream = raw.GetStream();
+                stream.Write(BitConverter.GetBytes(1 << 30), 0, 4);
+                stream.ReadTimeout = 5000;
+                Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+            }
         }
 
         [Fact]

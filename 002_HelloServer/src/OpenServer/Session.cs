@@ -11,6 +11,9 @@ namespace US.OpenServer
 {
     public class Session
     {
+        /// <summary>The largest packet a peer may announce; a longer one closes the connection.</summary>
+        const int MAX_PACKET_LENGTH = 64 * 1024 * 1024;
+
         readonly TcpClient connection;
         readonly BinaryWriter writer;
         readonly Dictionary<ushort, ProtocolConfiguration> configurations;
@@ -94,7 +97,12 @@ namespace US.OpenServer
                 BinaryReader reader = new BinaryReader(connection.GetStream());
                 while (true)
                 {
-                    BinaryReader br = new BinaryReader(new MemoryStream(reader.ReadBytes(reader.ReadInt32())), Encoding.UTF8);
+                    int length = reader.ReadInt32();
+                    if (length < 0 || length > MAX_PACKET_LENGTH)
+                    {
+                        throw new InvalidDataException("Packet length " + length + " is out of range.");
+                    }
+                    BinaryReader br = new BinaryReader(new MemoryStream(reader.ReadBytes(length)), Encoding.UTF8);
                     ushort id = br.ReadUInt16();
                     ProtocolBase protocol;
                     if (!IsClient)

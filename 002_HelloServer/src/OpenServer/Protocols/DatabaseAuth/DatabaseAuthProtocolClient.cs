@@ -17,7 +17,7 @@ namespace US.OpenServer.Protocols.DatabaseAuth
         {
             LastCommandResult = DatabaseAuthProtocolCommands.Authenticate;
             LastErrorMessage = "The server did not answer.";
-            UserName = userName;
+            IsAuthenticated = false;
 
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = NewPacket(ms, PROTOCOL_IDENTIFIER);
@@ -27,6 +27,7 @@ namespace US.OpenServer.Protocols.DatabaseAuth
             answered.Reset();
             Session.Send(ms);
             answered.WaitOne(TIMEOUT);
+            UserName = IsAuthenticated ? userName : null;
 
             if (LastCommandResult == DatabaseAuthProtocolCommands.ResponseEmailUnverified)
             {

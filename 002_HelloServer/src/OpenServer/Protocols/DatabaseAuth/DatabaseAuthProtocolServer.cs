@@ -31,6 +31,8 @@ namespace US.OpenServer.Protocols.DatabaseAuth
             }
             else
             {
+                IsAuthenticated = false;
+                Session.AuthenticationProtocol = null;
                 bw.Write(DatabaseAuthProtocolException.GetMessage(result));
             }
             Session.Send(ms);
