@@ -36,6 +36,19 @@ namespace Todo.Tests.Shared
         }
 
         [Fact]
+        public void CopiedSchemaKeepsItsOwnCollections()
+        {
+            Schema source = Samples.Schema();
+            var copy = new Schema();
+            copy.CopyFrom(source);
+            copy.CopyFrom(source);
+            AssertSame(source, copy);
+            copy.Members[3].Remove(1);
+            copy.Clear();
+            AssertSame(Samples.Schema(), source);
+        }
+
+        [Fact]
         public void FileContentsRefusesNegativeLength()
         {
             var ms = new MemoryStream();

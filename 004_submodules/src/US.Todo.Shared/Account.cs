@@ -258,7 +258,7 @@ namespace US.Todo
             isUnsubscribed = br.ReadBoolean();
             dateCreated = br.ReadDateTime();
             dateUpdated = br.ReadDateTime();
-            DateImageFileCreated = br.ReadDateTime();
+            dateImageFileCreated = br.ReadDateTime();
         }
 
         public override void SerializeOut(BinaryWriter bw)

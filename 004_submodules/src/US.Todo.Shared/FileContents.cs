@@ -36,7 +36,7 @@ namespace US.Todo
                     byte[] chunk = br.ReadBytes(Math.Min(remaining, 81920));
                     if (chunk.Length == 0)
                     {
-                        break;
+                        throw new EndOfStreamException();
                     }
                     ms.Write(chunk, 0, chunk.Length);
                     remaining -= chunk.Length;

@@ -73,6 +73,7 @@ namespace US.Todo
 
             // Reaccuring task states
             count = br.ReadInt32();
+            ReaccuringTaskStates = new List<ReaccuringTaskState>();
             for (int i = 0; i < count; i++)
             {
                 ReaccuringTaskState state = new ReaccuringTaskState();

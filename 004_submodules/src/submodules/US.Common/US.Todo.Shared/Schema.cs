@@ -71,11 +71,11 @@ namespace US.Todo
         public void CopyFrom(Schema schema)
         {
             Clear();
-            Accounts = schema.Accounts;
-            Groups = schema.Groups;
-            Members = schema.Members;
-            Tasks = schema.Tasks;
-            this.ReaccuringTaskStates = schema.ReaccuringTaskStates;
+            Accounts = new Dictionary<int, TodoAccount>(schema.Accounts);
+            Groups = new Dictionary<int, TaskGroup>(schema.Groups);
+            Members = schema.Members.ToDictionary(kv => kv.Key, kv => new Dictionary<int, TaskGroupMember>(kv.Value));
+            Tasks = new Dictionary<int, Task>(schema.Tasks);
+            this.ReaccuringTaskStates = new Dictionary<int, ReaccuringTaskState>(schema.ReaccuringTaskStates);
         }
 
         ///<summary>

@@ -52,7 +52,7 @@ namespace US.Todo
             Id = br.ReadInt32();
             AccountId = br.ReadInt32();
             Type = (SoundTypes)br.ReadByte();
-            FileName = br.ReadString();
+            fileName = br.ReadString();
             DateFileCreated = br.ReadDateTime();
         }
 

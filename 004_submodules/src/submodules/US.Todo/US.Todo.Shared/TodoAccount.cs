@@ -26,7 +26,7 @@ namespace US.Todo
         public TodoAccount(TodoAccount account)
             : base(account)
         {
-            SoundDetails = account.SoundDetails;
+            SoundDetails = new Dictionary<SoundTypes, SoundDetail>(account.SoundDetails);
             soundTheme = account.SoundTheme;
         }
 
