@@ -12,7 +12,7 @@ namespace US.Todo.Controls
             "BoundPassword",
             typeof(string),
             typeof(PasswordBoxAssistant),
-            new FrameworkPropertyMetadata(string.Empty, OnBoundPasswordChanged));
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnBoundPasswordChanged));
 
         static PasswordBoxAssistant()
         {

@@ -432,11 +432,14 @@ namespace US.Todo.Controls
                     if (this.lvwTasks.Items.Count > index)
                     {
                         ListViewItem nextItem = this.lvwTasks.ItemContainerGenerator.ContainerFromIndex(index) as ListViewItem;
-                        nextItem.Focus();
+                        if (nextItem != null)
+                        {
+                            nextItem.Focus();
 
-                        this.lvwTasks.ScrollIntoView(nextItem);
+                            this.lvwTasks.ScrollIntoView(nextItem);
 
-                        this.lvwTasks.UpdateLayout();
+                            this.lvwTasks.UpdateLayout();
+                        }
                     }
                 }
             }

@@ -154,7 +154,11 @@ namespace US.Todo.ViewModels
       get { return rts; }
       set
       {
+        if (rts != null)
+          rts.PropertyChanged -= Task_PropertyChanged;
         rts = value;
+        if (rts != null)
+          rts.PropertyChanged += Task_PropertyChanged;
         Date = value?.Date;
         OnPropertyChanged("State");
         OnPropertyChanged("StateId");

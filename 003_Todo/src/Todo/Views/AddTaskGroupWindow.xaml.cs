@@ -23,8 +23,8 @@ namespace US.Todo.Views
     {
       try
       {
-        TaskGroupName = TaskGroupName.Trim();
         txtName.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+        TaskGroupName = TaskGroupName.Trim();
         if (Validation.GetHasError(txtName))
           return;
         Cursor = Cursors.Wait;

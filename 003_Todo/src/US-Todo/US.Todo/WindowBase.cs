@@ -91,10 +91,12 @@ namespace US.Todo
 				}
 
 				SerializationState state = null;
+				XmlDocument settings = new XmlDocument();
 				try
 				{
 					if( File.Exists( SerializeFileName ) )
 					{
+						settings.Load( SerializeFileName );
 						using( TextReader rd = File.OpenText( SerializeFileName ) )
 						{
 							state = SerializationState.CreateInstance( rd );
@@ -136,6 +138,12 @@ namespace US.Todo
 					tw.WriteAttributeString( "Height", r.Height.ToString() );
 
 					tw.WriteEndElement();
+
+					// Keep the settings that SaveSetting and SaveSettings stored beside the form.
+					foreach( XmlNode node in settings.SelectNodes( "/SerializationState/*[name() != 'Form']" ) )
+					{
+						node.WriteTo( tw );
+					}
 					tw.WriteEndElement();
 				}
 			}

@@ -68,9 +68,11 @@ namespace US.Todo
                     });
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // DoNothing.
+                // A check at start stays silent; one the user asked for shows why it failed.
+                if (this.isManualRequest)
+                    Application.Current.Dispatcher.Invoke(() => MessageBoxExtensions.Show(ex));
             }
         }
 
@@ -109,13 +111,12 @@ namespace US.Todo
                 cvi = null;
 
                 WebRequest request = WebRequest.Create(WEB_DIRECTORY + "Versions.xml");
-                WebResponse response = request.GetResponse();
-
-                responseStream = response.GetResponseStream();
-
                 XmlDocument xdoc = new XmlDocument();
-                xdoc.Load(responseStream);
-                responseStream.Close();
+                using (WebResponse response = request.GetResponse())
+                using (responseStream = response.GetResponseStream())
+                {
+                    xdoc.Load(responseStream);
+                }
 
                 XmlNodeList tnl = xdoc.GetElementsByTagName(KEY);
 
@@ -162,7 +163,8 @@ namespace US.Todo
             }
             catch (Exception)
             {
-                // DoNothing.
+                if (this.isManualRequest)
+                    throw;
             }
         }
 
@@ -191,29 +193,30 @@ namespace US.Todo
                     bytesReceived = 0;
 
                     WebRequest request = WebRequest.Create(WEB_DIRECTORY + cvi.FileName);
-                    WebResponse response = request.GetResponse();
-
-                    lock (this)
-                        responseStream = response.GetResponseStream();
-
-                    using (MemoryStream memoryStream = new MemoryStream(cvi.Size))
+                    using (WebResponse response = request.GetResponse())
                     {
-                        numberOfBytesRead = 0;
-                        do
+                        lock (this)
+                            responseStream = response.GetResponseStream();
+
+                        using (MemoryStream memoryStream = new MemoryStream(cvi.Size))
                         {
-                            if (this.cancel)
-                                return;
+                            numberOfBytesRead = 0;
+                            do
+                            {
+                                if (this.cancel)
+                                    return;
 
-                            numberOfBytesRead = responseStream.Read(buffer, 0, buffer.Length);
-                            memoryStream.Write(buffer, 0, numberOfBytesRead);
+                                numberOfBytesRead = responseStream.Read(buffer, 0, buffer.Length);
+                                memoryStream.Write(buffer, 0, numberOfBytesRead);
 
-                            bytesReceived += numberOfBytesRead;
+                                bytesReceived += numberOfBytesRead;
 
-                            UpdateProgress(bytesReceived);
+                                UpdateProgress(bytesReceived);
 
-                        } while (numberOfBytesRead != 0);
+                            } while (numberOfBytesRead != 0);
 
-                        data = memoryStream.ToArray();
+                            data = memoryStream.ToArray();
+                        }
                     }
 
                     string fileName = USPath.CommonApplicationDataPath + "\\" + cvi.FileName;

@@ -21,7 +21,7 @@ namespace US.Todo.Views
         public AssignToWindow(TaskViewModel vm)
         {
             VM = vm;
-            AssignedId = vm.AssignedViewModel.Account.Id;
+            AssignedId = vm.AssignedViewModel?.Account.Id ?? 0;
             DataContext = this;
             InitializeComponent();
             int x = Math.Min(vm.GroupViewModel.Members.Count, 6);

@@ -588,7 +588,8 @@ namespace US.Todo
 
         public AccountViewModel GetAccountViewModel(int accountId)
         {
-            return AccountViewModels[accountId];
+            AccountViewModel vm;
+            return AccountViewModels.TryGetValue(accountId, out vm) ? vm : null;
         }
 
         private delegate void OnAccountUpdatedEventDelegate(TodoAccount account);
@@ -1233,7 +1234,8 @@ namespace US.Todo
                     if (!wasTask.IsComplete && task.IsComplete)
                     {
                         AccountViewModel avm = GetAccountViewModel(wasTask.AssignedId);
-                        PlaySound(avm.Account, SoundTypes.ItemComplete);
+                        if (avm != null)
+                            PlaySound(avm.Account, SoundTypes.ItemComplete);
                     }
                 }
                 else
