@@ -7,7 +7,7 @@ using US.OpenServer.Protocols.Hello;
 
 if (args.Length == 0)
 {
-    Console.WriteLine("Usage: dotnet run --project 002_HelloServer/example -- <name>");
+    Console.WriteLine("Usage: dotnet run --project examples/HelloExample -- <name>");
     return;
 }
 
