@@ -8,12 +8,12 @@ namespace US.OpenServer
 {
     public class Client
     {
-        readonly ServerConfiguration server;
+        readonly ServerConfiguration configuration;
         readonly Dictionary<ushort, ProtocolConfiguration> protocols;
 
         public Client(ServerConfiguration serverConfiguration, Dictionary<ushort, ProtocolConfiguration> protocolConfigurations)
         {
-            server = serverConfiguration;
+            configuration = serverConfiguration;
             protocols = protocolConfigurations;
             Logger = new Logger();
         }
@@ -28,7 +28,7 @@ namespace US.OpenServer
         public void Connect()
         {
             Close();
-            Session = new Session(new TcpClient(server.Host, server.Port), protocols, Logger, true);
+            Session = new Session(new TcpClient(configuration.Host, configuration.Port), protocols, Logger, true);
             Session.OnLost = ex => OnConnectionLost?.Invoke(this, ex);
             Session.Start();
         }

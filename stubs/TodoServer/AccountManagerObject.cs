@@ -11,9 +11,9 @@ namespace US.Todo.TodoServer
     {
         Store store;
 
-        public AccountManagerObject(Store s)
+        public AccountManagerObject(Store store)
         {
-            store = s;
+            this.store = store;
         }
 
         public void AddAccount(TodoAccount account, byte[] image)

@@ -29,9 +29,9 @@ namespace US.Todo.TodoServer
         Store store;
         Dictionary<int, List<Session>> sessions = new Dictionary<int, List<Session>>();
 
-        public TodoObject(Store s)
+        public TodoObject(Store store)
         {
-            store = s;
+            this.store = store;
         }
 
         public Schema GetSchema(Session session)
@@ -469,15 +469,15 @@ namespace US.Todo.TodoServer
         /// <summary>
         /// Puts the task at index in the list, renumbers the list and announces each task whose place changed.
         /// </summary>
-        void Reorder(List<Task> list, Task task, int index, bool ex)
+        void Reorder(List<Task> list, Task task, int index, bool sortOrderEx)
         {
             list.Insert(Math.Clamp(index, 0, list.Count), task);
             for (short i = 0; i < list.Count; i++)
             {
                 Task t = list[i];
-                if ((ex ? t.SortOrderEx : t.SortOrder) != i)
+                if ((sortOrderEx ? t.SortOrderEx : t.SortOrder) != i)
                 {
-                    if (ex)
+                    if (sortOrderEx)
                     {
                         t.SortOrderEx = i;
                     }

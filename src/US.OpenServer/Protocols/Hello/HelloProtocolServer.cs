@@ -18,7 +18,7 @@ namespace US.OpenServer.Protocols.Hello
             var response = $"Hello {name}";
             var ms = new MemoryStream();
             var writer = new BinaryWriter(ms, Encoding.UTF8);
-            writer.Write((ushort)10);
+            writer.Write(PROTOCOL_IDENTIFIER);
             writer.Write(response);
             
             Session.Send(ms);
