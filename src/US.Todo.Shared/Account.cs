@@ -39,11 +39,11 @@ namespace US.Todo
             dateImageFileCreated = account.dateImageFileCreated;
         }
 
-        public Account(int Id, string userName, string password, short baseUtcOffset, string imageFileName,
+        public Account(int id, string userName, string password, short baseUtcOffset, string imageFileName,
                        string email, string verificationCode, bool isVerified, bool isUnsubscribed,
                        DateTime dateCreated, DateTime dateUpdated, bool showPrivateInformation, bool showPassword)
 		{
-            this.Id = Id;
+            this.Id = id;
             this.userName = userName;
             this.imageFileName = imageFileName;
 			this.baseUtcOffset = baseUtcOffset;

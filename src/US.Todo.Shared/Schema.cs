@@ -109,16 +109,16 @@ namespace US.Todo
             count = br.ReadInt32();
             for (int i = 0; i < count; i++)
             {
-                int key = br.ReadInt32();
-                int MemberCount = br.ReadInt32();
+                int groupId = br.ReadInt32();
+                int memberCount = br.ReadInt32();
                 Dictionary<int, TaskGroupMember> members = new Dictionary<int, TaskGroupMember>();
-                for (int j = 0; j < MemberCount; j++)
+                for (int j = 0; j < memberCount; j++)
                 {
                     TaskGroupMember member = new TaskGroupMember();
                     member.SerializeIn(br);
                     members.Add(member.Id, member);
                 }
-                Members.Add(key, members);
+                Members.Add(groupId, members);
             }
             
             //Tasks
@@ -134,9 +134,9 @@ namespace US.Todo
             count = br.ReadInt32();
             for (int i = 0; i < count; i++)
             {
-                ReaccuringTaskState State = new ReaccuringTaskState();
-                State.SerializeIn(br);
-                ReaccuringTaskStates.Add(State.Id, State);
+                ReaccuringTaskState state = new ReaccuringTaskState();
+                state.SerializeIn(br);
+                ReaccuringTaskStates.Add(state.Id, state);
             }
         }
 
@@ -184,9 +184,9 @@ namespace US.Todo
 
             //Reaccuring task states
             bw.Write(ReaccuringTaskStates.Count);
-            foreach (ReaccuringTaskState State in ReaccuringTaskStates.Values)
+            foreach (ReaccuringTaskState state in ReaccuringTaskStates.Values)
             {
-                State.SerializeOut(bw);
+                state.SerializeOut(bw);
             }
         }
     }

@@ -403,8 +403,8 @@ namespace US.Todo
             this.dateUpdated = br.ReadDateTime();
             this.dateStateUpdated = br.ReadDateTime();
             this.GroupName = br.ReadString();
-            Boolean HasSchedule = br.ReadBoolean();
-            if (HasSchedule)
+            Boolean hasSchedule = br.ReadBoolean();
+            if (hasSchedule)
             {
                 this.schedule = new Schedule();
                 this.schedule.SerializeIn(br);

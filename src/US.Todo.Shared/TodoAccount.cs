@@ -72,11 +72,11 @@ namespace US.Todo
             byte soundCount =br.ReadByte();
             for (byte i = 0; i < soundCount; i++)
             {
-                SoundDetail soundDetails = new SoundDetail();
-                soundDetails.SerializeIn(br);
-                if (!this.SoundDetails.ContainsKey(soundDetails.Type))
+                SoundDetail soundDetail = new SoundDetail();
+                soundDetail.SerializeIn(br);
+                if (!this.SoundDetails.ContainsKey(soundDetail.Type))
                 {
-                    this.SoundDetails.Add(soundDetails.Type, soundDetails);
+                    this.SoundDetails.Add(soundDetail.Type, soundDetail);
                 }
             }
         }
