@@ -110,7 +110,7 @@ namespace US.Todo
             {
                 cvi = null;
 
-                WebRequest request = WebRequest.Create(WEB_DIRECTORY + "Versions.xml");
+                WebRequest request = WebRequest.Create(WEB_DIRECTORY + VERSION_FILE);
                 XmlDocument xdoc = new XmlDocument();
                 using (WebResponse response = request.GetResponse())
                 using (responseStream = response.GetResponseStream())
@@ -118,45 +118,45 @@ namespace US.Todo
                     xdoc.Load(responseStream);
                 }
 
-                XmlNodeList tnl = xdoc.GetElementsByTagName(KEY);
+                XmlNodeList todoNodes = xdoc.GetElementsByTagName(KEY);
 
-                if (tnl.Count < 1)
+                if (todoNodes.Count < 1)
                     throw new Exception("Element 'todo' not found.");
 
-                Hashtable ht = new Hashtable();
+                Hashtable attributes = new Hashtable();
 
-                for (int i = 0; i < tnl[0].Attributes.Count; ++i)
+                for (int i = 0; i < todoNodes[0].Attributes.Count; ++i)
                 {
-                    ht.Add(tnl[0].Attributes[i].Name, tnl[0].Attributes[i].Value);
+                    attributes.Add(todoNodes[0].Attributes[i].Name, todoNodes[0].Attributes[i].Value);
                 }
 
-                string newVersionNumber = (string)ht[NUMBER_VALUE];
+                string newVersionNumber = (string)attributes[NUMBER_VALUE];
 
-                string[] sa = newVersionNumber.Split('.');
+                string[] newVersionParts = newVersionNumber.Split('.');
 
-                Assembly ass = Assembly.GetExecutingAssembly();
-                Version version = ass.GetName().Version;
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                Version version = assembly.GetName().Version;
 
-                string[] sb = version.ToString().Split('.');
+                string[] currentVersionParts = version.ToString().Split('.');
 
-                if (sa.Length == 4 && sb.Length == 4)
+                if (newVersionParts.Length == 4 && currentVersionParts.Length == 4)
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        if (Convert.ToInt32(sa[i]) > Convert.ToInt32(sb[i]))
+                        if (Convert.ToInt32(newVersionParts[i]) > Convert.ToInt32(currentVersionParts[i]))
                         {
                             cvi = new CurrentVersionInfo();
                             cvi.Number = newVersionNumber;
-                            cvi.Size = Convert.ToInt32((string)ht[SIZE_VALUE]);
-                            cvi.X86FileName = (string)ht[FILE_VALUE];
+                            cvi.Size = Convert.ToInt32((string)attributes[SIZE_VALUE]);
+                            cvi.X86FileName = (string)attributes[FILE_VALUE];
 
-                            if(ht.ContainsKey(FILEX64_VALUE))
-                                cvi.X64FileName = (string)ht[FILEX64_VALUE];
+                            if(attributes.ContainsKey(FILEX64_VALUE))
+                                cvi.X64FileName = (string)attributes[FILEX64_VALUE];
 
                             break;
                         }
 
-                        if (Convert.ToInt32(sa[i]) < Convert.ToInt32(sb[i]))
+                        if (Convert.ToInt32(newVersionParts[i]) < Convert.ToInt32(currentVersionParts[i]))
                             break;
                     }
                 }

@@ -15,12 +15,12 @@ namespace US.Todo
 
 		private class SerializationState
 		{
-			public WindowState fws;
+			public WindowState windowState;
 			public Rect r;
 
-			private SerializationState( WindowState fws, Rect r )
+			private SerializationState( WindowState windowState, Rect r )
 			{
-				this.fws = fws;
+				this.windowState = windowState;
 				this.r = r;
 			}
 
@@ -31,8 +31,8 @@ namespace US.Todo
 				XmlDocument doc = new XmlDocument();
 				doc.Load( tr );
 
-				XmlNode no = doc.SelectSingleNode( "/SerializationState" );
-				if( no == null )
+				XmlNode root = doc.SelectSingleNode( "/SerializationState" );
+				if( root == null )
 				{
 					return null;
 				}
@@ -42,7 +42,7 @@ namespace US.Todo
 					return null;
 				}
 
-				WindowState fws = (WindowState)Enum.Parse( typeof( WindowState ), formNode.Attributes["WindowState"].Value );
+				WindowState windowState = (WindowState)Enum.Parse( typeof( WindowState ), formNode.Attributes["WindowState"].Value );
 
 				if( formNode.Attributes["Left"] != null
 					&& formNode.Attributes["Top"] != null
@@ -56,7 +56,7 @@ namespace US.Todo
 					r.Height = Convert.ToDouble( formNode.Attributes["Height"].Value );
 				}
 
-				return new SerializationState( fws, r );
+				return new SerializationState( windowState, r );
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace US.Todo
 					if( state.r.Width > 0 && state.r.Height > 0 )
 					{
 						// Move & resize first.
-						if( state.fws != WindowState.Maximized && state.r != null )
+						if( state.windowState != WindowState.Maximized && state.r != null )
 						{
 							Left = state.r.Left;
 							Top = state.r.Top;
@@ -201,9 +201,9 @@ namespace US.Todo
 							Height = state.r.Height;
 						}
 
-						if( state.fws != WindowState.Minimized )
+						if( state.windowState != WindowState.Minimized )
 						{
-							WindowState = state.fws;
+							WindowState = state.windowState;
 						}
 					}
 				}
@@ -275,7 +275,7 @@ namespace US.Todo
 		{
 			try
 			{
-				Dictionary<string, string> nvc = new Dictionary<string, string>();
+				Dictionary<string, string> attributes = new Dictionary<string, string>();
 
 				using( TextReader tr = File.OpenText( SerializeFileName ) )
 				{
@@ -290,10 +290,10 @@ namespace US.Todo
 
 					foreach( XmlAttribute att in node.Attributes )
 					{
-						nvc.Add( att.Name, att.Value );
+						attributes.Add( att.Name, att.Value );
 					}
 
-					return nvc;
+					return attributes;
 				}
 			}
 			catch( Exception ex )

@@ -60,12 +60,12 @@ namespace US.Todo.ViewModels
 
 		public override short GetNextSortOrder()
 		{
-			short so = 0;
+			short sortOrder = 0;
 			foreach (var vm in this.Tasks)
 			{
-				so = Math.Max(so, vm.Task.SortOrderEx);
+				sortOrder = Math.Max(sortOrder, vm.Task.SortOrderEx);
 			}
-			return ++so;
+			return ++sortOrder;
 		}
 
 		public void AddReaccuringTaskState(Task task, ReaccuringTaskState rts)

@@ -15,13 +15,13 @@ namespace US.Todo.ViewModels
 
 			PageViewModels = new ObservableCollection<BaseTaskCollectionViewModel>();
 			var today = DateTime.Now;
-			var tomorrow = new DateTime(today.Year, today.Month, today.Day);
-			var nextDay = tomorrow.AddDays(1);
+			var pageDate = new DateTime(today.Year, today.Month, today.Day);
+			var nextDay = pageDate.AddDays(1);
 
 			for (var i = 0; i < 7; i++)
 			{
-				PageViewModels.Add(new TaskCalendarPageViewModel(this, tomorrow));
-				tomorrow = nextDay;
+				PageViewModels.Add(new TaskCalendarPageViewModel(this, pageDate));
+				pageDate = nextDay;
 				nextDay = nextDay.AddDays(1);
 			}
 
@@ -96,8 +96,8 @@ namespace US.Todo.ViewModels
 							var scheduledTime = task.Schedule.GetNextScheduledTime(vm.Date);
 							if (scheduledTime != null && scheduledTime.HasValue)
 							{
-								var time = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
-								if (time == vm.Date)
+								var scheduledDate = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
+								if (scheduledDate == vm.Date)
 									vm.Insert(task, rts);
 							}
 						}
@@ -128,8 +128,8 @@ namespace US.Todo.ViewModels
 								var scheduledTime = task.Schedule.GetNextScheduledTime(svm.Date.Value);
 								if (scheduledTime != null && scheduledTime.HasValue)
 								{
-									var cDate = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
-									if (cDate == svm.Date)
+									var scheduledDate = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
+									if (scheduledDate == svm.Date)
 										svm.Insert(task, rts);
 								}
 							}
@@ -163,8 +163,8 @@ namespace US.Todo.ViewModels
 						var scheduledTime = task.Schedule.GetNextScheduledTime(vm.Date);
 						if (scheduledTime != null && scheduledTime.HasValue)
 						{
-							var time = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
-							if (time != vm.Date)
+							var scheduledDate = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
+							if (scheduledDate != vm.Date)
 								vm.Remove(task);
 						}
 						else
@@ -189,8 +189,8 @@ namespace US.Todo.ViewModels
 							var scheduledTime = task.Schedule.GetNextScheduledTime(svm.Date.Value);
 							if (scheduledTime != null && scheduledTime.HasValue)
 							{
-								var time = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
-								if (time != svm.Date)
+								var scheduledDate = new DateTime(scheduledTime.Value.Year, scheduledTime.Value.Month, scheduledTime.Value.Day);
+								if (scheduledDate != svm.Date)
 									svm.Remove(task);
 							}
 							else

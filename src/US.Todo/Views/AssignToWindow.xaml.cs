@@ -24,8 +24,8 @@ namespace US.Todo.Views
             AssignedId = vm.AssignedViewModel?.Account.Id ?? 0;
             DataContext = this;
             InitializeComponent();
-            int x = Math.Min(vm.GroupViewModel.Members.Count, 6);
-            Height = TOTAL_PADDING + x * ITEM_HEIGHT;
+            int visibleItemCount = Math.Min(vm.GroupViewModel.Members.Count, 6);
+            Height = TOTAL_PADDING + visibleItemCount * ITEM_HEIGHT;
         }
 
         private void ListBox_MouseUp(object sender, MouseButtonEventArgs e)

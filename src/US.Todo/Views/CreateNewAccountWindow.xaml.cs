@@ -56,13 +56,13 @@ namespace US.Todo.Views
         {
             try
             {
-                OpenFileDialog d = new OpenFileDialog();
-                d.Filter = "Image Files (*.png, *.jpg, *.gif, *.bmp, *.ico, *.tiff, *.wmp)|*.png;*.jpg;*.gif;*.bmp;*.ico;*.tiff;*.wmp";
-                if (d.ShowDialog() == true)
+                OpenFileDialog dlg = new OpenFileDialog();
+                dlg.Filter = "Image Files (*.png, *.jpg, *.gif, *.bmp, *.ico, *.tiff, *.wmp)|*.png;*.jpg;*.gif;*.bmp;*.ico;*.tiff;*.wmp";
+                if (dlg.ShowDialog() == true)
                 {
-                    var file = new FileInfo(d.FileName);
+                    var file = new FileInfo(dlg.FileName);
                     VM.Account.ImageFileName = file.Name;
-                    VM.Image = BitmapHelper.ByteArrayToBitmapImage(File.ReadAllBytes(d.FileName));
+                    VM.Image = BitmapHelper.ByteArrayToBitmapImage(File.ReadAllBytes(dlg.FileName));
                 }
             }
             catch (Exception ex)
