@@ -358,7 +358,7 @@ namespace US.Todo
                 return;
             }
 
-            userName = ((Account)controller.AccountViewModel.Account).UserName;
+            userName = controller.AccountViewModel.Account.UserName;
             SaveUserName();
 
             //Get any pendng invitations:

@@ -235,7 +235,7 @@ namespace US.Todo
                         }
                     }
 
-                    accountId = (int)c.UserId;
+                    accountId = c.UserId;
 
                     // Just initialize KeepAlive
                     client.Initialize(1);
@@ -634,16 +634,16 @@ namespace US.Todo
             }
         }
 
-        void Save(FileContents image)
+        void Save(FileContents fileContents)
         {
-            FileInfo fi = new FileInfo(image.Path);
+            FileInfo fi = new FileInfo(fileContents.Path);
             try
             {
                 if (fi.Exists)
                 {
                     fi.Delete();
                 }
-                File.WriteAllBytes(image.Path, image.Bytes);
+                File.WriteAllBytes(fileContents.Path, fileContents.Bytes);
             }
             catch (Exception)
             {
@@ -1391,8 +1391,8 @@ namespace US.Todo
 
         private void OnEventTriggered(ObjectInterfaceDefinition oid, Event e, object[] parameters)
         {
-            Boolean queue = ThreadPool.QueueUserWorkItem(new WaitCallback(OnEventTriggeredCallback), new object[] { oid, e, parameters });
-            if (!queue)
+            Boolean queued = ThreadPool.QueueUserWorkItem(new WaitCallback(OnEventTriggeredCallback), new object[] { oid, e, parameters });
+            if (!queued)
             {
                 throw new Exception("No more threads available.");
             }

@@ -27,8 +27,7 @@ namespace US.Todo.ViewModels
 
 		public byte[] GetBytes()
 		{
-			var bytes = BitmapHelper.BitmapSourceToByteArray(Source);
-			return bytes;
+			return BitmapHelper.BitmapSourceToByteArray(Source);
 		}
 
 		public override string ToString()

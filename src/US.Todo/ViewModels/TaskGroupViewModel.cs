@@ -37,7 +37,7 @@ namespace US.Todo.ViewModels
 				Controller.AccountViewModel.Account.Id,
 				TaskGroup.Id,
 				GetNextSortOrder(),
-				(short)0 );
+				0 );
 
 			task.GroupName = TaskGroup.Name;
 
