@@ -659,7 +659,7 @@ namespace US.Todo
                 // If the image file does not exist or is out of date then download from server
                 FileInfo fi = new FileInfo(USPath.GetAccountImagePath(accountId) + @"\" + imageFileName);
                 if (!fi.Exists ||
-                    (dateImageFileCreated.HasValue && dateImageFileCreated.HasValue && fi.LastWriteTime < dateImageFileCreated))
+                    (dateImageFileCreated.HasValue && fi.LastWriteTime < dateImageFileCreated))
                 {
                     image = GetAccountImageFromServer(accountId);
                 }
@@ -1108,7 +1108,7 @@ namespace US.Todo
 
         public Task Set(Task task, DateTime? date = null)
         {
-            if (!date.HasValue || !date.HasValue)
+            if (!date.HasValue)
             {
                 date = new DateTime();
             }
@@ -1125,7 +1125,7 @@ namespace US.Todo
 
         public void SetAsync(Task task, DateTime? date = null)
         {
-            if (!date.HasValue || !date.HasValue)
+            if (!date.HasValue)
             {
                 date = new DateTime();
             }

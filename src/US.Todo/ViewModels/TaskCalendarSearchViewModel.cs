@@ -34,7 +34,7 @@ namespace US.Todo.ViewModels
 				{
 					this.date = value;
 					this.Tasks.Clear();
-					if (date.HasValue && date.HasValue)
+					if (date.HasValue)
 						foreach (var vm in Controller.GetTasks(this.Date.Value, this.Date.Value.AddDays(1)))
 						{
 							Tasks.Add(vm);
